@@ -13,7 +13,7 @@ namespace MMM_GraphEditor
         // ------ parameter of refresh control ------
         public int refresh_div = 10;
         /// <summary>
-        /// Counts Update calls while playing; it is not reset when playback stops.
+        /// Counts Update calls between two refreshes.
         /// </summary>
         private int refresh_counter = 0;
 
@@ -54,20 +54,17 @@ namespace MMM_GraphEditor
         {
             if (control != null && Scene != null)
             {
-                if (Scene.State.Equals(SceneState.Playing))
+                // Refreshes once every refresh_div calls, playing or editing: with 10, on the
+                // 1st, 11th and 21st call. refresh_div must stay above zero or the modulo throws.
+                if (refresh_counter % refresh_div == 0) // 間引き
                 {
-                    // Refreshes once every refresh_div calls: with 10, on the 1st, 11th and 21st
-                    // call. refresh_div must stay above zero or the modulo throws.
-                    if (refresh_counter % refresh_div == 0) // 間引き
-                    {
-                        refresh_counter = 0;
-                        // Disabled and Dispose clear the control's scene, so it is handed over
-                        // again before each redraw.
-                        control.Scene = Scene;
-                        control.Refresh();
-                    }
-                    refresh_counter++;
+                    refresh_counter = 0;
+                    // Disabled and Dispose clear the control's scene, so it is handed over
+                    // again before each redraw.
+                    control.Scene = Scene;
+                    control.Refresh();
                 }
+                refresh_counter++;
             }
         }
 

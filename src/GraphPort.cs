@@ -379,6 +379,8 @@ namespace MMM_GraphEditor
         /// </summary>
         public void key_down(object sender, PreviewKeyDownEventArgs e)
         {
+            // Keeps the arrow keys here instead of moving the focus to the next control.
+            e.IsInputKey = true;
             if (scene == null)
                 return;
 
@@ -393,7 +395,7 @@ namespace MMM_GraphEditor
                     centerMarker();
                     break;
                 case Keys.C:
-                    centerMarker();
+                    centerMarkerForce();
                     break;
 
                 case Keys.Enter:
