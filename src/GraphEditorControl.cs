@@ -46,7 +46,6 @@ namespace MMM_GraphEditor
             checkBoxTrackYZero.Checked = config.track_yzero;
             comboBoxEulerRotOrder.SelectedIndex = config.euler_rot_order;
             updating_ui = false;
-            graphPort1.Refresh();
         }
 
         // Writes the settings controls back into config and redraws the graph.

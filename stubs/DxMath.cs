@@ -50,9 +50,8 @@ namespace DxMath
         public float X;
         public float Y;
         public float Z;
-        public float W;
 
-        public static implicit operator Vector4(N.Vector4 v) { return new Vector4() { X = v.X, Y = v.Y, Z = v.Z, W = v.W }; }
+        public static implicit operator Vector4(N.Vector4 v) { return new Vector4() { X = v.X, Y = v.Y, Z = v.Z }; }
     }
 
     public struct Quaternion

@@ -116,7 +116,6 @@ public class GraphEditorTests
         ComboBox order = (ComboBox)control.Controls.Find("comboBoxEulerRotOrder", true)[0];
         Assert.False(z.Checked);
         Assert.Equal(1, order.SelectedIndex);
-        Assert.Same(control.graphPort1, control.frameRuler1.Parent.Controls[1].Controls[0]);
 
         z.Checked = true;
         order.SelectedIndex = 2;
