@@ -53,7 +53,7 @@ public class GraphEditorTests
             .Invoke(control, new object[] { new MouseEventArgs(button, 1, x, y, delta) });
     }
 
-    // Hovers (x, y), paints so the key under the cursor is found, then left-drags to (x, to_y).
+    // Hovers (x, y), paints so the key under the cursor is found, then left-drags to (to_x, to_y).
     static void Drag(GraphPort port, int x, int y, int to_x, int to_y)
     {
         Mouse(port, "OnMouseMove", MouseButtons.None, x, y);
