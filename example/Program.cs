@@ -14,7 +14,7 @@ static class Program
 {
     static Scene scene = new Scene();
 
-    // Adds a bone with one motion layer whose keys are (frame, position, rotation about z, handle).
+    // Adds a bone with one motion layer whose keys are (frame, position X/Y/Z, rotation angle about a tilted axis, handle X).
     static void AddBone(string name, BoneType flags, int parent, float tilt, params float[][] keys)
     {
         Bone bone = new Bone() { Name = name, BoneFlags = flags, ParentBoneID = parent };

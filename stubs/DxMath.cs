@@ -35,7 +35,7 @@ namespace DxMath
             return N.Vector3.Dot(left, right);
         }
 
-        /// <summary>Rotates the vector by the quaternion; W of the result is 1.</summary>
+        /// <summary>Rotates the vector by the quaternion.</summary>
         public static Vector4 Transform(Vector3 vector, Quaternion rotation)
         {
             return N.Vector4.Transform((N.Vector3)vector, (N.Quaternion)rotation);
