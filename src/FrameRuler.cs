@@ -36,9 +36,9 @@ namespace MMM_GraphEditor
             } catch (Exception) { return; }
             if (e.Button == MouseButtons.Left && scene != null)
             {
-                // Frame under the cursor, ignoring offset: with XF 12, x 17 gives 17.5 / 12 =
-                // 1.46, so frame 1.
-                scene.MarkerPosition = (long)Math.Round((e.Location.X + 0.5f) / XF);
+                // Frame labelled under the cursor: with XF 12 and offset 30, ticks at 6, 18, 30
+                // are frames 2, 3, 4, so x 17 gives (17.5 - 6) / 12 = 0.96, rounded 1, plus 2: frame 3.
+                scene.MarkerPosition = (long)Math.Round((e.Location.X + 0.5f - offset % XF) / XF) + (long)Math.Floor(offset / XF);
             }
         }
 
@@ -75,7 +75,7 @@ namespace MMM_GraphEditor
                 System.Drawing.Brushes.DarkGray,
                 0, 0, Width, Height
                 );
-            StringFormat sf = new StringFormat(StringFormatFlags.NoClip);
+            using StringFormat sf = new StringFormat(StringFormatFlags.NoClip);
             sf.Alignment = StringAlignment.Center;
 
             // Fallback width lets the ruler still draw before it has a GraphEditorControl parent.
@@ -119,10 +119,10 @@ namespace MMM_GraphEditor
                 Scene scene = ((GraphEditorControl)Parent.Parent).Scene;
                 if (scene == null) { return; }
                 long mp = scene.MarkerPosition;
-                // Marker box is three frames wide and centred on the marker: mp 10, XF 12 and
-                // offset 0 give x 102 to 138.
+                // Marker box is three frames wide and centred on the marker's tick: mp 10, XF 12
+                // and offset 0 give x 102 to 138.
                 Rectangle rect = new Rectangle(
-                    (int)(offset % XF + (mp - 1.5) * XF),
+                    (int)(offset % XF + (mp - Math.Floor(offset / XF) - 1.5) * XF),
                     14, XF * 3, 14
                 );
                 g.FillRectangle(

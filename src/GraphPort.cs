@@ -250,8 +250,9 @@ namespace MMM_GraphEditor
                 // key_pointed comes from the last paint, so hit testing is only as fresh as the
                 // last repaint.
                 key_move_target = key_pointed;
+                // At the marker frame the drag turns the live rotation, which is what is drawn.
                 if (key_move_target != null)
-                    key_move_orig_rot = key_pointed.Frame.Quaternion;
+                    key_move_orig_rot = scene.MarkerPosition == key_pointed.Frame.FrameNumber ? target_layer.CurrentLocalMotion.Rotation : key_pointed.Frame.Quaternion;
             }
         }
 
@@ -714,6 +715,8 @@ namespace MMM_GraphEditor
             float y = (pos.Y - this.graph_Y(from.Position[axis])) / all_height * 128;
             if (x < 0) x = 0;
             if (x > 128) x = 128;
+            // A flat segment has no height to measure Y by, so the handle stays on the diagonal.
+            if (all_height == 0) y = x;
             // X is always clamped. Y is clamped only while ip_val_limit is set, which otherwise
             // allows the handle to move above or below the value box.
             if (ip_val_limit && y < 0) y = 0;

@@ -142,6 +142,10 @@ public class GraphEditorTests
         GraphEditorControl control = Open();
         Mouse(control.frameRuler1, "OnMouseDown", MouseButtons.Left, 60, 10);
         Assert.Equal(5, scene.MarkerPosition);
+        // Offset 30 labels the ticks at 6, 18, ... as frames 2, 3, ...; x 66 is the tick of frame 7.
+        control.frameRuler1.offset = 30;
+        Mouse(control.frameRuler1, "OnMouseDown", MouseButtons.Left, 66, 10);
+        Assert.Equal(7, scene.MarkerPosition);
     }
 
     [Fact]
