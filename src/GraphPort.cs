@@ -1159,11 +1159,11 @@ namespace MMM_GraphEditor
             MotionLayer target = target_layer;
             if (target == null) return;
 
-            // Note the reversed naming: "min" starts at 3.2·rot_scale and is raised to the largest
-            // value, "max" starts at -3.2·rot_scale and is lowered to the smallest. The range
-            // therefore always covers at least the ±3.2 band that the rotation curves (±π) need.
-            float min = 3.2f * rot_scale;
-            float max = -3.2f * rot_scale;
+            // "max" starts at 3.2·rot_scale and is raised to the largest value, "min" starts at
+            // -3.2·rot_scale and is lowered to the smallest. The range therefore always covers at
+            // least the ±3.2 band that the rotation curves (±π) need.
+            float max = 3.2f * rot_scale;
+            float min = -3.2f * rot_scale;
             bool active = false;
             foreach (CMotionFrameData item in target.Frames)
             {
@@ -1171,10 +1171,10 @@ namespace MMM_GraphEditor
                     active = true;
                 foreach (int i in GraphPort.XYZ)
                 {
-                    if (min < item.Position[i])
-                        min = item.Position[i];
-                    if (max > item.Position[i])
+                    if (max < item.Position[i])
                         max = item.Position[i];
+                    if (min > item.Position[i])
+                        min = item.Position[i];
                 }
             }
 
@@ -1185,19 +1185,19 @@ namespace MMM_GraphEditor
                 foreach (int i in GraphPort.XYZ)
                 {
                     float v = target_layer.CurrentLocalMotion.Move[i];
-                    if (min < v)
-                        min = v;
-                    if (max > v)
+                    if (max < v)
                         max = v;
+                    if (min > v)
+                        min = v;
                 }
             }
 
             // Example: positions from -1 to 5, rot_scale 1 and graph_scale 10 give a largest value
             // of 5 and a smallest of -3.2, so graph_height = 8.2·10 = 82 px, graph_min = -3.2 and
             // graph_max = 5.
-            graph_height = (min - max) * graph_scale;
-            graph_min = max;
-            graph_max = min;
+            graph_height = (max - min) * graph_scale;
+            graph_min = min;
+            graph_max = max;
         }
 
         private void autoSetHeight()
