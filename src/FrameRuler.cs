@@ -93,7 +93,7 @@ namespace MMM_GraphEditor
             // are numbered from frame 2 upward.
             while((pos = offset % XF + (i * XF)) < Width)
             {
-                int frame_num = (int)(Math.Floor(offset / (float)XF)) + i;
+                int frame_num = (int)Math.Floor(offset / XF) + i;
                 // Frame 0 gets a tall tick but no label, since labels need a positive multiple of
                 // 10.
                 x10frame = frame_num > 0 && frame_num % 10 == 0;

@@ -56,7 +56,7 @@ namespace MMM_GraphEditor
         /// <summary>
         /// Semi-transparent yellow, so the key under the selection circle stays visible.
         /// </summary>
-        public static Pen Graph_Selected_Pen = new Pen((Brush)new SolidBrush(Color.FromArgb(128, 255, 255, 0)), 4);
+        public static Pen Graph_Selected_Pen = new Pen(new SolidBrush(Color.FromArgb(128, 255, 255, 0)), 4);
 
         /// <summary>
         /// Index lists used for iteration. The values index Graph_Colors, Graph_Brushes, Graph_Pens
@@ -149,7 +149,7 @@ namespace MMM_GraphEditor
             this.Zoom(ratio);
             // The previous top offset is scaled by the same ratio so the content that was at the
             // top stays roughly in place after zooming.
-            PanelInner.AutoScrollPosition = new Point(PanelInner.AutoScrollPosition.X, (int)((float)prev_top * ratio));
+            PanelInner.AutoScrollPosition = new Point(PanelInner.AutoScrollPosition.X, (int)(prev_top * ratio));
         }
 
         /// <summary>
@@ -324,22 +324,22 @@ namespace MMM_GraphEditor
                         RotTargetAxis = target_bone.LocalAxisZ;
                         break;
                     case GraphPort.IDX_POS_IXA:
-                        fd.InterpolXA = ip_val(e.Location, 0, fd, key_move_target.PrevFrame);
+                        fd.InterpolXA = ip_val(e.Location, IDX_POS_X, fd, key_move_target.PrevFrame);
                         break;
                     case GraphPort.IDX_POS_IXB:
-                        fd.InterpolXB = ip_val(e.Location, 0, fd, key_move_target.PrevFrame);
+                        fd.InterpolXB = ip_val(e.Location, IDX_POS_X, fd, key_move_target.PrevFrame);
                         break;
                     case GraphPort.IDX_POS_IYA:
-                        fd.InterpolYA = ip_val(e.Location, 1, fd, key_move_target.PrevFrame);
+                        fd.InterpolYA = ip_val(e.Location, IDX_POS_Y, fd, key_move_target.PrevFrame);
                         break;
                     case GraphPort.IDX_POS_IYB:
-                        fd.InterpolYB = ip_val(e.Location, 1, fd, key_move_target.PrevFrame);
+                        fd.InterpolYB = ip_val(e.Location, IDX_POS_Y, fd, key_move_target.PrevFrame);
                         break;
                     case GraphPort.IDX_POS_IZA:
-                        fd.InterpolZA = ip_val(e.Location, 2, fd, key_move_target.PrevFrame);
+                        fd.InterpolZA = ip_val(e.Location, IDX_POS_Z, fd, key_move_target.PrevFrame);
                         break;
                     case GraphPort.IDX_POS_IZB:
-                        fd.InterpolZB = ip_val(e.Location, 2, fd, key_move_target.PrevFrame);
+                        fd.InterpolZB = ip_val(e.Location, IDX_POS_Z, fd, key_move_target.PrevFrame);
                         break;
                 }
 
@@ -818,7 +818,7 @@ namespace MMM_GraphEditor
             foreach (int i in RPY)
             {
                 // Converts IDX_ROT_R..IDX_ROT_Y (3..5) into Euler vector components 0..2.
-                int ri = i - 3;
+                int ri = i - IDX_ROT_R;
                 if (render_flags[i])
                 {
                     float py = graph_R(rpy[ri]);
@@ -1065,7 +1065,7 @@ namespace MMM_GraphEditor
                 {
                     if (render_flags[j])
                     {
-                        g.FillRectangle(GraphPort.Graph_Brushes[j], fx + i, graph_R(euler[j - 3]), 1, 2);
+                        g.FillRectangle(GraphPort.Graph_Brushes[j], fx + i, graph_R(euler[j - IDX_ROT_R]), 1, 2);
                     }
                 }
             }
