@@ -297,7 +297,7 @@ namespace MMM_GraphEditor
                 {
                     MotionData current = target_layer.CurrentLocalMotion;
                     target_pos = current.Move;
-                    target_quaternion = target_layer.CurrentLocalMotion.Rotation;
+                    target_quaternion = current.Rotation;
                 }
 
                 switch (key_move_target.Type)
@@ -370,7 +370,7 @@ namespace MMM_GraphEditor
                 if (scene.MarkerPosition == fd.FrameNumber)
                 { // refresh current motion data
                     target_layer.CurrentLocalMotion = new MotionData(target_pos, target_quaternion);
-                };
+                }
             }
         }
 
@@ -424,7 +424,7 @@ namespace MMM_GraphEditor
                             }
                         }
                         target_layer.Frames.AddKeyFrame(frame);
-                    };
+                    }
                     break;
                 default:
                     Trace.WriteLine("Unknown key event: " + e.KeyCode);
@@ -1028,11 +1028,8 @@ namespace MMM_GraphEditor
             from_q = Rot_World2Local(from_q);
             to_q = Rot_World2Local(to_q);
 
-            GraphPort.Quaternion2Euler(from_q, rot_type);
-
             float fx = from.FrameNumber * frame_width;
             float allwidth = (to.FrameNumber - from.FrameNumber) * frame_width;
-            float tx = to.FrameNumber * frame_width;
 
             double s = 0;
             double x = 0;
